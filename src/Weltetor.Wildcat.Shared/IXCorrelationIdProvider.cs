@@ -1,0 +1,7 @@
+namespace Weltetor.Wildcat.Shared.Services
+{
+    public interface IXCorrelationIdProvider
+    {
+        Guid? CorrelationId { get; }
+    }
+}
