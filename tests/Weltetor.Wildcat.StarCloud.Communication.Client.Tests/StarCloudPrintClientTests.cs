@@ -64,7 +64,8 @@ namespace Weltetor.Wildcat.StarCloud.Communication.Client.Tests
             Guid outletId = Guid.NewGuid();
             Guid printerId = Guid.NewGuid();
 
-            CreateStarCloudPrintCommandResponse response = await CreateAsync(outletId, printerId, [new(), new()], correlationId);
+            CreateStarCloudPrintCommandResponse response = await _client.CreateStarCloudPrintAsync(
+                outletId, printerId, [new(), new()], new CorrelationIdProvider(correlationId == null ? null : Guid.Parse(correlationId)), CancellationToken.None);
 
             Assert.NotNull(response);
             Assert.Equal(outletId, _service.Command.OutletId);
@@ -91,9 +92,6 @@ namespace Weltetor.Wildcat.StarCloud.Communication.Client.Tests
             Assert.Equal(HttpStatusCode.FailedDependency, (await FailAsync<RequestException>(StatusCode.Internal, null)).StatusCode);
         }
 
-        private Task<CreateStarCloudPrintCommandResponse> CreateAsync(Guid outletId, Guid printerId, List<PrintModel> prints, string correlationId)
-            => _client.CreateStarCloudPrintAsync(outletId, printerId, prints, new CorrelationIdProvider(correlationId == null ? null : Guid.Parse(correlationId)), CancellationToken.None);
-
         private Task<T> FailAsync<T>(StatusCode statusCode, ExceptionModel model)
             where T : Exception
         {
@@ -101,7 +99,7 @@ namespace Weltetor.Wildcat.StarCloud.Communication.Client.Tests
                 new Status(statusCode, "failed"),
                 model == null ? [] : new Metadata { { "applicationexception", JsonConvert.SerializeObject(model) } });
 
-            return Assert.ThrowsAsync<T>(() => CreateAsync(Guid.NewGuid(), Guid.NewGuid(), [], null));
+            return Assert.ThrowsAsync<T>(() => _client.CreateStarCloudPrintAsync(Guid.NewGuid(), Guid.NewGuid(), [], new CorrelationIdProvider(null), CancellationToken.None));
         }
 
         #endregion ** members
