@@ -57,10 +57,10 @@ namespace Weltetor.Wildcat.StarCloud.Communication.Client
             #endregion ** parameters
             )
         {
-            string s = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{_options.UserName}:{_options.Password}"));
+            string credentials = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{_options.UserName}:{_options.Password}"));
 
             Metadata metadata = [
-                new("Authorization", $"Basic {s}")
+                new("Authorization", $"Basic {credentials}")
             ];
 
             if (correlationIdProvider.CorrelationId != null)
