@@ -80,17 +80,13 @@ namespace Weltetor.Wildcat.StarCloud.Communication.Client
 
                 cancellationToken: linkedCts.Token);
 
-            ProtoBuf.Grpc.CallContext context = new(options);
-
-            return context;
+            return new ProtoBuf.Grpc.CallContext(options);
         }
         protected async Task<T> ExecuteWithErrorHandlingAsync<T>(Func<Task<T>> call)
         {
             try
             {
-                T response = await call.Invoke();
-
-                return response;
+                return await call.Invoke();
             }
             catch (RpcException rpcException)
             {
